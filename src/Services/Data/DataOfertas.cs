@@ -1,0 +1,115 @@
+using SolteNo.Models;
+using SolteNo.Models.CustomModels;
+using SolteNo.Services.Interfaces;
+using Newtonsoft.Json;
+using System;
+using System.Collections.ObjectModel;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace SolteNo.Services.Data
+{
+    /// <summary>
+    /// Offer calls for a candidate; lists and sign-up results arrive as JSON strings inside JSON.
+    /// </summary>
+    public class DataOfertas : IDataOfertas<CardDataModel>
+    {
+        private HttpClient client;
+        /// <summary>
+        /// Shared field: after a failed call the lists return whatever the previous successful call
+        /// loaded.
+        /// </summary>
+        private ObservableCollection<CardDataModel> listOfertas;
+        
+        public DataOfertas()
+        {
+            client = new HttpClient();
+            client.BaseAddress = new Uri($"{App.APIBackendUrl}/");
+            listOfertas = new ObservableCollection<CardDataModel>();
+        }
+
+        /// <summary>
+        /// Returns the backend's reply; on failure "KO;" plus a reason, so callers split on ';'.
+        /// </summary>
+        public async Task<string> GetInscripcionAsync(int emp, int cen, int oferta, long solicitud)
+        {
+            try
+            {
+                var response = await client.GetStringAsync($"api/Ofertas/Inscripcion?Candidato=" + solicitud.ToString() +
+                                                                                    "&Empresa=" + emp.ToString() +
+                                                                                    "&Centro=" + cen.ToString() +
+                                                                                    "&Oferta=" + oferta.ToString());
+                var json = response;
+
+                return  Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result; 
+                 
+       }
+
+            catch (Exception ex)
+            {               
+                return "KO;No se ha podido realizar la inscripción, " + ex.Message;;
+            }           
+        }
+
+        /// <summary>
+        /// Same reply format as GetInscripcionAsync.
+        /// </summary>
+        public async Task<string> GetDesinscripcionAsync(int emp, int cen, int oferta, long solicitud)
+        {
+            try
+            {
+                var response = await client.GetStringAsync($"api/Ofertas/Desinscripcion?Candidato=" + solicitud.ToString() +
+                                                                                    "&Empresa=" + emp.ToString() +
+                                                                                    "&Centro=" + cen.ToString() +
+                                                                                    "&Oferta=" + oferta.ToString());
+                var json = response;
+
+                return Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;                
+            }
+
+            catch (Exception ex)
+            {
+                return "KO;No se ha podido realizar la desinscripción, " + ex.Message; 
+            }          
+        }        
+
+        public async Task<ObservableCollection<CardDataModel>> GetOfertasAsync(long solicitud)
+        {
+            try
+            {
+                var response = await client.GetStringAsync($"api/ofertas/ofertas?solicitud={ solicitud.ToString() }");
+                var json = response;
+                // The body is a JSON string that itself holds the JSON array, so it is decoded
+                // twice.
+                var dt = Task.Run(() => JsonConvert.DeserializeObject<string>(json));
+                listOfertas = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<CardDataModel>>(dt.Result)).Result;
+            }
+
+            catch (Exception)
+            {
+            }
+
+            return listOfertas;
+        }
+
+        public async Task<ObservableCollection<CardDataModel>> GetMisOfertasAsync(long solicitud)
+        {
+            try
+            {
+                // Same double decoding as GetOfertasAsync, and also returns the shared field on
+                // failure.
+                var response = await client.GetStringAsync($"api/ofertas/MisOfertas?Candidato=" + solicitud.ToString());
+                var json = response;
+                var dt = Task.Run(() => JsonConvert.DeserializeObject<string>(json));
+                listOfertas = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<CardDataModel>>(dt.Result)).Result;
+            }
+
+            catch (Exception)
+            {
+            }
+
+            return listOfertas;
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using SolteNo.Models;
+using SolteNo.Helpers;
+
+using SolteNo.ViewModels.SMS;
+using SolteNo.ViewModels.Notificaciones;
+
+using CustomModels = SolteNo.Models.CustomModels;
+
+namespace SolteNo.Views.Notificaciones
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NotificacionesChatPage : ContentPage
+    {
+        SMSViewModel viewModel;
+        Login login;
+        public NotificacionesChatPage(Login login, CustomModels.SMS sms, NotificacionesViewModel notificacionesViewModel)
+        {
+            InitializeComponent();
+            // The "EstaEnChatsTQ" flag is set to "S" while the page exists and cleared to null in
+            // OnDisappearing, so it signals that a chat screen is open.
+            Settings.SetGeneralSettings("EstaEnChatsTQ", "S");
+            BindingContext = viewModel = new SMSViewModel(login, sms, SMSChatListView, notificacionesViewModel);
+            Title = sms.Titulo;
+            this.login = login;
+
+            viewModel.DisplayInvalidSMSPrompt += () =>
+            {
+                string message = "No se ha podido enviar el mensaje, inténtelo de nuevo más tarde. " + viewModel.ErrorSMS;
+                DisplayAlert("Mensaje no enviado", message, "OK"); return;
+            };
+            ActualizarEnSegundoPlano();
+        }
+        void SMSChatListView_ItemAppearing(System.Object sender, Xamarin.Forms.ItemVisibilityEventArgs e)
+        {
+
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                if (viewModel.SMSChatCollection != null)
+                {
+                    // ScrollTo needs an item, so an empty collection is skipped to avoid indexing
+                    // Count - 1 as -1.
+                    if (viewModel.SMSChatCollection.Count > 0)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            // iOS scrolls the last message into view with MakeVisible; other
+                            // platforms align it to the top with Start.
+                            if (Device.RuntimePlatform == "iOS")
+                            {
+                                SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.MakeVisible, false);
+                            }
+                            else
+                            {
+                                SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.Start, false);
+                            }
+                        });
+                    }
+                }
+            }
+            catch (Exception ex) { }
+        }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Settings.SetGeneralSettings("EstaEnChatsTQ", null);
+        }
+        private void ActualizarEnSegundoPlano()
+        {
+            TimeSpan dueTime = TimeSpan.FromSeconds(20);
+            TimeSpan period = TimeSpan.FromSeconds(20);
+            try
+            {
+                // The timer callback runs on a thread-pool thread every 20 seconds, first after 20
+                // seconds; the Timer is held only by this local variable and nothing in this page
+                // stops it when the page disappears.
+                var timer = new Timer(async e =>
+                {
+                    if (viewModel.SMSChatCollection != null)
+                    {
+                        ObservableCollection<SolteNo.Models.CustomModels.SMS> mensajes = await viewModel.ListMisSMSChat();
+                        ObservableCollection<CustomModels.SMS> basePadre = mensajes;
+                        for (int i = 0; i < basePadre.Count; i++)
+                        {
+                            // A message counts as already shown when any item has the same Fecha,
+                            // so two messages with equal Fecha keep only the first and the check
+                            // scans the whole collection for each fetched item.
+                            if (viewModel.SMSChatCollection.FirstOrDefault(x => x.Fecha == basePadre[i].Fecha) == null)
+                            {
+                                // Messages whose Emisor is "TRABAJADOR" are never added by this
+                                // loop, only messages from others, so the worker's own sent
+                                // messages are not appended here.
+                                if (basePadre[i].Emisor != "TRABAJADOR")
+                                {
+                                    viewModel.SMSChatCollection.Add(basePadre[i]);
+                                    viewModel.UpdateEstadoSMS(login, basePadre[i], "L");
+                                    // ScrollTo touches the ListView, so it is marshalled to the
+                                    // main thread; it always targets the last item at the moment
+                                    // it runs.
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        if (Device.RuntimePlatform == "iOS")
+                                        {
+                                            SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.MakeVisible, false);
+                                        }
+                                        else
+                                        {
+                                            SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.Start, false);
+                                        }
+                                    });
+                                    // Sent once per newly added message, so several new messages
+                                    // in one tick raise "paso" several times.
+                                    MessagingCenter.Send(this, "paso", "1");
+                                }
+                            }
+                        }
+                    }
+                }, null, dueTime, period);
+            }
+            catch (Exception ex) { }
+        }
+        void SMSChatListView_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+        {
+            SMSChatListView.SelectedItem = null;
+        }
+        void SMSChatListView_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
+        {
+            SMSChatListView.SelectedItem = null;
+        }
+        private void EntryMensaje_Completed(object sender, EventArgs e)
+        {
+            entryMensaje.Unfocus();
+        }
+    }
+}
