@@ -9,6 +9,8 @@ using Xamarin.Forms;
 
 namespace SolteNo.ViewModels.Notificaciones
 {
+    using Login = SolteNo.Models.Login;
+
     /// <summary>
     /// View model for turning notifications on or off; the page wires up the two prompt actions to
     /// show the result.

@@ -16,6 +16,8 @@ using Xamarin.Forms;
 
 namespace SolteNo.ViewModels.Ofertas
 {
+    using Login = SolteNo.Models.Login;
+
     public class CardDataViewModel : ViewModelBase
     {
         #region Commands

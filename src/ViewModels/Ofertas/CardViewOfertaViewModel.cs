@@ -14,6 +14,8 @@ using Xamarin.Forms.Maps;
 
 namespace SolteNo.ViewModels.Ofertas
 {
+    using Login = SolteNo.Models.Login;
+
     /// <summary>
     /// View model behind one offer's card: shows the offer on a map and signs the user up for it,
     /// either directly or by handing the offer back to the root page when no login is available.

@@ -11,6 +11,8 @@ using Xamarin.Forms;
 
 namespace SolteNo.ViewModels.Ofertas
 {
+    using Login = SolteNo.Models.Login;
+
     /// <summary>
     /// View model for the list of offers the user has signed up for, with pull-to-refresh and
     /// withdrawal.

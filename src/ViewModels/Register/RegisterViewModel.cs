@@ -6,7 +6,6 @@ using System.Windows.Input;
 
 using Acr.UserDialogs;
 
-using SolteNo.Constants;
 using SolteNo.Services.Data;
 using SolteNo.Services.Interfaces;
 using SolteNo.Validations;

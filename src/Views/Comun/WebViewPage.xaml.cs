@@ -1,6 +1,5 @@
 using System;
 
-using SolteNo.Constants;
 using SolteNo.Models;
 
 using Xamarin.Forms;

@@ -18,6 +18,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SolteNo.Views.Datos
 {
+    using Register = SolteNo.Models.Register.Register;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MisDatosPage : ContentPage
     {
@@ -75,7 +77,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DGENERALES",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );
@@ -110,7 +112,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DFOTO",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                     );
@@ -145,7 +147,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DCV",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );
@@ -180,7 +182,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DESTUDIOS",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );
@@ -215,7 +217,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DIDIOMAS",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );
@@ -250,7 +252,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DEXPERIENCIA",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );
@@ -285,7 +287,7 @@ namespace SolteNo.Views.Datos
                         Device.OpenUri(
                             new Uri(String.Format(
                                 "{0}?1={1}&2={2}&3=DVESTUARIO",
-                                App.EvvaTorUrl + "/Candi/CandiLoginAuto.aspx",
+                                App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx",
                                 fg.Encrypt(login.Usuario), System.Web.HttpUtility.UrlEncode(login.Password)
                             ))
                         );

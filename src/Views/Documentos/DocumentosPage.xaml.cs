@@ -3,7 +3,6 @@ using Acr.UserDialogs;
 using SolteNo.Controls;
 using SolteNo.Helpers;
 using SolteNo.Models;
-using SolteNo.Resx;
 using SolteNo.Views.Login;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

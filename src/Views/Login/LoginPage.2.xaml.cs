@@ -4,8 +4,6 @@ namespace SolteNo.Views.Login
     using SolteNo.Animations.Base;
     using SolteNo.Behaviors;
     using SolteNo.Converters;
-    using SolteNo.Models.Request;
-    using SolteNo.Services.DependencyServices;
     using SolteNo.Triggers;
     using SolteNo.Validations;
     using System.Collections.Generic;
@@ -13,14 +11,14 @@ namespace SolteNo.Views.Login
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : ContentPage
     {
-        public LoginPage()
-        {
-            // Construye la interfaz gráfica
-            InitializeComponent();
-        }
+        private Grid LoginPanel;
+        private ToolbarItem toolbarItemClose;
+        private Entry Usuario;
+        private Entry Password;
+        private Switch switchSession;
+        private Button btnRegister;
 
         /// <summary>
         /// Looks up a key in the application-wide resources; every key used here must be defined

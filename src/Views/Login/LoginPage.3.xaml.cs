@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolteNo.ViewModels.Login;
-using SolteNo.Infrastructure.Views;
 
 namespace SolteNo.Views.Login
 {

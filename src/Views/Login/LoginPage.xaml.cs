@@ -1,5 +1,4 @@
 using SolteNo.Helpers;
-using SolteNo.Interfaces;
 using SolteNo.Models;
 using SolteNo.Models.CustomModels;
 using SolteNo.ViewModels.Login;
@@ -11,7 +10,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using SolteNo.Resx;
 using Acr.UserDialogs;
 using SolteNo.Services.Interfaces;
 using SolteNo.Services.Data;

@@ -16,6 +16,8 @@ using CustomModels = SolteNo.Models.CustomModels;
 
 namespace SolteNo.Views.Notificaciones
 {
+    using Login = SolteNo.Models.Login;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificacionesChatPage : ContentPage
     {

@@ -1,4 +1,3 @@
-using SolteNo.Extensiones;
 using SolteNo.Models;
 using SolteNo.Models.CustomModels;
 using SolteNo.ViewModels.Ofertas;
@@ -9,6 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SolteNo.Views.Ofertas
 {
+    using Login = SolteNo.Models.Login;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CardViewOferta : ContentPage
 	{

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace SolteNo.Services.Interfaces
+{
+    public interface IDataLogin<T>
+    {
+        Task<T> GetLoginAsync(string usu, string pass);
+
+        Task<string> GetEmailRecuperaciónAsync(string usu);
+    }
+}

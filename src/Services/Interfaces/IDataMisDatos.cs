@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SolteNo.Services.Interfaces
+{
+    public interface IDataMisDatos<T>
+    {
+        Task<bool> GetHayVestuario();
+    }
+}

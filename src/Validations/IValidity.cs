@@ -1,0 +1,7 @@
+namespace SolteNo.Validations
+{
+    public interface IValidity
+    {
+        bool IsValid { get; set; }
+    }
+}
