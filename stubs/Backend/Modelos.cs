@@ -1,5 +1,7 @@
 // Stand-in replacement of the company's REST server: the in-memory state it keeps, loaded from seed.json.
 using Newtonsoft.Json;
+using SolteNo.Models.CustomModels;
+using SolteNo.Models.Register;
 
 namespace Backend
 {
@@ -7,10 +9,10 @@ namespace Backend
     public class Estado
     {
         public List<Cuenta> Usuarios { get; set; } = new();
-        public List<OfertaEmpleo> Ofertas { get; set; } = new();
+        public List<CardDataModel> Ofertas { get; set; } = new();
         public List<Inscripcion> Inscripciones { get; set; } = new();
         /// <summary>All chat messages; a conversation is the messages sharing Empresa, Codigo and CodigoConversacion.</summary>
-        public List<Sms> Mensajes { get; set; } = new();
+        public List<SMS> Mensajes { get; set; } = new();
         public List<TipoIdentificador> TiposIdentificador { get; set; } = new();
         public string RGPD { get; set; } = "";
         public string HayVestuario { get; set; } = "N";
@@ -64,21 +66,6 @@ namespace Backend
         public string So { get; set; }
     }
 
-    public class OfertaEmpleo
-    {
-        public int Id { get; set; }
-        public int Empresa { get; set; }
-        public int Centro { get; set; }
-        public int Oferta { get; set; }
-        public string Titulo { get; set; }
-        public string Poblacion { get; set; }
-        public string Descripcion { get; set; }
-        public string Horario { get; set; }
-        public string Vacantes { get; set; }
-        public string FechaPublicacion { get; set; }
-        public string FechaFinReal { get; set; }
-    }
-
     public class Inscripcion
     {
         public long Candidato { get; set; }
@@ -86,42 +73,6 @@ namespace Backend
         public int Centro { get; set; }
         public int Oferta { get; set; }
         public string Fecha { get; set; }               // dd/MM/yyyy
-    }
-
-    /// <summary>A chat message, with the JSON shape of the app's SMS.</summary>
-    public class Sms
-    {
-        public int Empresa { get; set; }
-        public long Codigo { get; set; }
-        public long CodigoConversacion { get; set; }
-        public string Emisor { get; set; }              // EMPRESA or TRABAJADOR
-        public string Estado { get; set; }              // E sent, L read
-        public DateTime Fecha { get; set; }
-        public DateTime FechaEstado { get; set; }
-        public string NumPendientes { get; set; } = "0";
-        public string Texto { get; set; }
-        public string TextoExtendido { get; set; }
-        public string Titulo { get; set; }
-        public int Centro { get; set; }
-        public int Cliente { get; set; }
-        public int CentroCliente { get; set; }
-        public int CPD { get; set; }
-        public int Peticion { get; set; }
-        public int Cuadrilla { get; set; }
-        public int NumRemesa { get; set; }
-        public int CentroContrato { get; set; }
-        public int Contrato { get; set; }
-        public long CodigoMultiple { get; set; }
-        public string Tipo { get; set; }
-        public string Usuario { get; set; }
-
-        public Sms Copia() => (Sms)MemberwiseClone();
-    }
-
-    public class TipoIdentificador
-    {
-        public int Codigo { get; set; }
-        public string Descripcion { get; set; }
     }
 
     public class ImagenEmpresa

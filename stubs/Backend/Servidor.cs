@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json;
 using SolteNo.Helpers;
+using SolteNo.Models.CustomModels;
 
 namespace Backend
 {
@@ -197,7 +198,7 @@ namespace Backend
                 lock (e)
                     return Json(MensajesDe(e, empresa, codigo).GroupBy(m => m.CodigoConversacion).Select(g =>
                     {
-                        var ultimo = g.OrderBy(m => m.Fecha).Last().Copia();
+                        var ultimo = Copia(g.OrderBy(m => m.Fecha).Last());
                         ultimo.NumPendientes = g.Count(SinLeer).ToString();
                         return ultimo;
                     }).OrderByDescending(m => m.Fecha).ToList());
@@ -215,7 +216,7 @@ namespace Backend
 
             app.MapPost("/api/Notificaciones/addsms", async (HttpRequest req) =>
             {
-                var s = await Leer<Sms>(req);
+                var s = await Leer<SMS>(req);
                 lock (e)
                 {
                     if (s == null) return Json("KO;Mensaje no válido.");
@@ -228,7 +229,7 @@ namespace Backend
                     if (emisor != "EMPRESA" && emisor != "TRABAJADOR") return Json("KO;Emisor desconocido.");
 
                     // The conversation's own data (title, centre, contract...) comes from its previous message.
-                    var nuevo = anterior.Copia();
+                    var nuevo = Copia(anterior);
                     nuevo.Emisor = emisor;
                     nuevo.Estado = string.IsNullOrEmpty(s.Estado) ? "E" : s.Estado;
                     nuevo.Fecha = s.Fecha == default ? DateTime.Now : s.Fecha;
@@ -243,7 +244,7 @@ namespace Backend
 
             app.MapPost("/api/Notificaciones/updatesms", async (HttpRequest req) =>
             {
-                var s = await Leer<Sms>(req);
+                var s = await Leer<SMS>(req);
                 lock (e)
                 {
                     if (s == null || (s.Estado != "E" && s.Estado != "L")) return Json("KO;Estado no válido.");
@@ -361,28 +362,31 @@ namespace Backend
             return null;
         }
 
-        static OfertaEmpleo OfertaDe(Estado e, int empresa, int centro, int oferta) =>
+        static CardDataModel OfertaDe(Estado e, int empresa, int centro, int oferta) =>
             e.Ofertas.FirstOrDefault(o => o.Empresa == empresa && o.Centro == centro && o.Oferta == oferta);
 
         static Inscripcion InscripcionDe(Estado e, long candidato, int empresa, int centro, int oferta) =>
             e.Inscripciones.FirstOrDefault(i => i.Candidato == candidato && i.Empresa == empresa && i.Centro == centro && i.Oferta == oferta);
 
-        /// <summary>An offer in the app's CardDataModel shape.</summary>
-        static object Tarjeta(OfertaEmpleo o, Inscripcion i) => new
+        /// <summary>An offer as the candidate sees it: whether and when he signed up.</summary>
+        static CardDataModel Tarjeta(CardDataModel o, Inscripcion i)
         {
-            o.Id, o.Empresa, o.Centro, o.Oferta, o.Titulo, o.Poblacion, o.Descripcion, o.Horario, o.Vacantes,
-            o.FechaPublicacion, FechaInscripcion = i?.Fecha ?? "", o.FechaFinReal,
-            EstaApuntado = i != null,
-        };
+            var tarjeta = Copia(o);
+            tarjeta.FechaInscripcion = i?.Fecha ?? "";
+            tarjeta.EstaApuntado = i != null;
+            return tarjeta;
+        }
 
-        static IEnumerable<Sms> MensajesDe(Estado e, int empresa, long codigo) =>
+        static T Copia<T>(T valor) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(valor));
+
+        static IEnumerable<SMS> MensajesDe(Estado e, int empresa, long codigo) =>
             e.Mensajes.Where(m => m.Empresa == empresa && m.Codigo == codigo);
 
         /// <summary>A conversation's messages, oldest first.</summary>
-        static IEnumerable<Sms> Conversacion(Estado e, int empresa, long codigo, long conversacion) =>
+        static IEnumerable<SMS> Conversacion(Estado e, int empresa, long codigo, long conversacion) =>
             MensajesDe(e, empresa, codigo).Where(m => m.CodigoConversacion == conversacion).OrderBy(m => m.Fecha);
 
-        static bool SinLeer(Sms m) => m.Emisor == "EMPRESA" && m.Estado != "L";
+        static bool SinLeer(SMS m) => m.Emisor == "EMPRESA" && m.Estado != "L";
 
         /// <summary>The preview the app itself makes: over 30 characters, the first 25 and "...".</summary>
         internal static string Vista(string texto) =>
