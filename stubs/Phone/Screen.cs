@@ -213,9 +213,10 @@ namespace PhoneStandIn
 
         static string DisplayOf(Picker picker, object item)
         {
-            // A picker shows each item through its display binding.
+            // A picker shows each item through its display binding (a copy: a binding serves one target).
+            if (!(picker.ItemDisplayBinding is Binding binding)) return item?.ToString();
             var probe = new Label { BindingContext = item };
-            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
+            probe.SetBinding(Label.TextProperty, new Binding(binding.Path, BindingMode.OneWay, binding.Converter, binding.ConverterParameter, binding.StringFormat));
             return probe.Text;
         }
 
