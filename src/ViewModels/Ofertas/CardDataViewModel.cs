@@ -306,10 +306,10 @@ namespace SolteNo.ViewModels.Ofertas
             try
             {
                 // solicitud -1 marks a user who is not signed in; the login page is pushed modally
-                // and the method returns false.
+                // with this offer, so signing in opens it and signs up, and the method returns false.
                 if (solicitud == -1)
                 {
-                    await navigation.PushModalAsync(new LoginPage());
+                    await navigation.PushModalAsync(new LoginPage(itemSelected, CardDataCollection));
                     return bInscribirse;
                 }
 
