@@ -174,7 +174,7 @@ namespace SolteNo.Views.Login
                     {
                         MessagingCenter.Unsubscribe<MainPage>(this, "modo");
                         MessagingCenter.Unsubscribe<MainPage>(this, "result");
-                        MessagingCenter.Send(this, "result", (Models.Login)null);
+                        // La LoginPage del arranque sigue abierta: no se abre otra encima.
                     }
                     else
                     {
