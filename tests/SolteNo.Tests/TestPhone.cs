@@ -1,6 +1,6 @@
 // Test helper: a fresh phone (stubs/Phone) with the app, in this process, driven with the phone's
 // own commands as a user drives it. Each start is like a new process on a phone: fresh settings
-// file in a folder emptied once a test run (unless one is passed to start again), fresh dialogs, no message subscribers and the app's
+// file in a folder of this test run, emptied at its start (unless one is passed to start again), fresh dialogs, no message subscribers and the app's
 // static fields as they were before the first start.
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -18,7 +18,7 @@ namespace SolteNo.Tests
         public const string NoServer = "http://127.0.0.1:9/apirestqualityapp";
 
         static List<(FieldInfo Field, object Value)> initialStatics;
-        static readonly string settingsFolder = Path.Combine(Path.GetTempPath(), "solteno-tests");
+        static readonly string settingsFolder = Path.Combine(Path.GetTempPath(), "solteno-tests", Environment.ProcessId.ToString());
 
         public Phone Phone { get; }
         public string SettingsFile { get; }
@@ -86,7 +86,7 @@ namespace SolteNo.Tests
         /// <summary>Runs code on the phone's UI thread (where the app's pages live).</summary>
         public T OnUi<T>(Func<T> function) => PhonePlatform.Ui.Invoke(function);
 
-        /// <summary>Turns the phone off; its settings file stays for a later start (the folder is emptied at the next test run).</summary>
+        /// <summary>Turns the phone off; its settings file stays for a later start for a later start in this run.</summary>
         public void Dispose() => Phone.Stop();
     }
 }

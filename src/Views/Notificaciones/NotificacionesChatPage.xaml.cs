@@ -23,6 +23,7 @@ namespace SolteNo.Views.Notificaciones
     {
         SMSViewModel viewModel;
         Login login;
+        Timer timer;
         public NotificacionesChatPage(Login login, CustomModels.SMS sms, NotificacionesViewModel notificacionesViewModel)
         {
             InitializeComponent();
@@ -38,7 +39,6 @@ namespace SolteNo.Views.Notificaciones
                 string message = "No se ha podido enviar el mensaje, inténtelo de nuevo más tarde. " + viewModel.ErrorSMS;
                 DisplayAlert("Mensaje no enviado", message, "OK"); return;
             };
-            ActualizarEnSegundoPlano();
         }
         void SMSChatListView_ItemAppearing(System.Object sender, Xamarin.Forms.ItemVisibilityEventArgs e)
         {
@@ -47,6 +47,7 @@ namespace SolteNo.Views.Notificaciones
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            ActualizarEnSegundoPlano();
             try
             {
                 if (viewModel.SMSChatCollection != null)
@@ -76,6 +77,7 @@ namespace SolteNo.Views.Notificaciones
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            timer?.Dispose();
             Settings.SetGeneralSettings("EstaEnChatsTQ", null);
         }
         private void ActualizarEnSegundoPlano()
@@ -85,9 +87,9 @@ namespace SolteNo.Views.Notificaciones
             try
             {
                 // The timer callback runs on a thread-pool thread every 20 seconds, first after 20
-                // seconds; the Timer is held only by this local variable and nothing in this page
-                // stops it when the page disappears.
-                var timer = new Timer(async e =>
+                // seconds, while the page is shown: the page keeps the Timer (one only held by a
+                // local variable is collected and stops) and disposes it when the page disappears.
+                timer = new Timer(async e =>
                 {
                     if (viewModel.SMSChatCollection != null)
                     {
