@@ -86,7 +86,7 @@ namespace SolteNo.Tests
         /// <summary>Runs code on the phone's UI thread (where the app's pages live).</summary>
         public T OnUi<T>(Func<T> function) => PhonePlatform.Ui.Invoke(function);
 
-        /// <summary>Turns the phone off; its settings file stays for a later start for a later start in this run.</summary>
+        /// <summary>Turns the phone off; its settings file stays for a later start in this run.</summary>
         public void Dispose() => Phone.Stop();
     }
 }
