@@ -209,7 +209,7 @@ namespace SolteNo.Tests
             Assert.Equal("\"OK\"", await reply.Content.ReadAsStringAsync());
         }
 
-        static List<Backend.Sms> Conversacion(WebApplication server, long conversacion)
+        static List<SolteNo.Models.CustomModels.SMS> Conversacion(WebApplication server, long conversacion)
         {
             var estado = server.Services.GetRequiredService<Backend.Estado>();
             lock (estado) return estado.Mensajes.Where(m => m.Codigo == 1001 && m.CodigoConversacion == conversacion).ToList();
