@@ -134,7 +134,8 @@ namespace SolteNo.Tests
             GC.Collect();
 
             await Escribir(api, 1, "Te esperamos en la nave 2");
-            phone.WaitFor("[fila] Te esperamos en la nave 2");
+            // The timer's first round comes 20 s after the chat opened: give it one more round.
+            if (!phone.Phone.Wait("[fila] Te esperamos en la nave 2")) phone.WaitFor("[fila] Te esperamos en la nave 2");
             phone.Phone.Settle();
             Assert.Equal(0, Conversacion(server, 1).Count(m => m.Emisor == "EMPRESA" && m.Estado != "L"));
 
