@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
@@ -37,13 +38,15 @@ namespace SolteNo.Controls
                 anteriores.CollectionChanged -= PinsCambiados;
             if (nuevos != null)
                 nuevos.CollectionChanged += PinsCambiados;
-            PinsCambiados(nuevos, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            CopiarPins();
         }
 
-        private void PinsCambiados(object sender, NotifyCollectionChangedEventArgs e)
+        private void PinsCambiados(object sender, NotifyCollectionChangedEventArgs e) => CopiarPins();
+
+        private void CopiarPins()
         {
             Pins.Clear();
-            foreach (var pin in MapPins ?? new ObservableCollection<Pin>())
+            foreach (var pin in MapPins ?? Enumerable.Empty<Pin>())
                 Pins.Add(pin);
         }
     }

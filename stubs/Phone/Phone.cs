@@ -298,9 +298,7 @@ namespace PhoneStandIn
                 case "menu":
                     Ui.Invoke(() =>
                     {
-                        var side = Screen.Chain(App).FirstOrDefault(p => p is MasterDetailPage || p is FlyoutPage);
-                        if (side is MasterDetailPage md) md.IsPresented = true;
-                        else if (side is FlyoutPage fp) fp.IsPresented = true;
+                        if (Screen.Chain(App).OfType<MasterDetailPage>().FirstOrDefault() is MasterDetailPage md) md.IsPresented = true;
                         else Print("[?] esta pantalla no tiene menú");
                     });
                     break;

@@ -42,7 +42,6 @@ namespace PhoneStandIn
                 page = page switch
                 {
                     MasterDetailPage md => md.IsPresented ? md.Master : md.Detail,
-                    FlyoutPage fp => fp.IsPresented ? fp.Flyout : fp.Detail,
                     IPageContainer<Page> container => container.CurrentPage,
                     _ => null,
                 };
@@ -66,7 +65,6 @@ namespace PhoneStandIn
                 switch (page)
                 {
                     case MasterDetailPage md: todo.Push(md.Master); todo.Push(md.Detail); break;
-                    case FlyoutPage fp: todo.Push(fp.Flyout); todo.Push(fp.Detail); break;
                     case NavigationPage np: foreach (var p in np.Navigation.NavigationStack) todo.Push(p); break;
                     case IPageContainer<Page> c: todo.Push(c.CurrentPage); break;
                 }
