@@ -89,6 +89,7 @@ namespace SolteNo
         {
 
             // Handle when your app starts
+            bEstoyEnForeground = true;
 
             //HACEMOS LA COMPROBACIÓN DE CONECTIVIDAD A INTERNET AL ARRANCAR LA APLICACIÓN.
             bool bSeguimos = fg.AccesoAInternet();
@@ -263,6 +264,7 @@ namespace SolteNo
                 }
                 catch (Exception ex)
                 { 
+                    UserDialogs.Instance.Alert("No se ha podido regresar a la sesión activa, por favor, vuelva a introducir sus credenciales.", "Quality App", null);
                 }
      
             }
@@ -275,8 +277,8 @@ namespace SolteNo
         {
             // Handle when your app sleeps
             Settings.SetGeneralSettings("EstaEnChatsTQ", null);
-            // Cleared on sleep and set again in OnResume; it tracks whether the app is in the
-            // foreground.
+            // Cleared on sleep and set in OnStart and OnResume; it tracks whether the app is in
+            // the foreground.
             bEstoyEnForeground = false;
         }
 

@@ -160,6 +160,23 @@ namespace SolteNo.Tests
         }
 
         [Fact]
+        public async Task Error_del_servidor_al_reanudar_la_sesion_avisa_y_deja_el_login()
+        {
+            await using var server = TestPhone.StartServer(out var api);
+            string ajustes;
+            using (var phone = TestPhone.Start(api))
+            {
+                ajustes = phone.SettingsFile;
+                Acceder(phone, Trabajador, "Trabajador1");
+            }
+
+            // The server answers the resumed login with an error status (404 outside its routes).
+            using var otra = TestPhone.Start(server.Urls.First() + "/otra", settingsFile: ajustes);
+            otra.WaitFor("No se ha podido regresar a la sesión activa");
+            Assert.Equal(1, Logins(otra));
+        }
+
+        [Fact]
         public async Task Cerrar_sesion_vuelve_al_menu_de_invitado_y_no_se_reanuda()
         {
             await using var server = TestPhone.StartServer(out var api);

@@ -74,8 +74,7 @@ namespace SolteNo.Services.Data
             string respon = "KO";
             try
             {
-                // The user name goes into the query unescaped.
-                respon = await client.GetStringAsync($"api/login?usuario={ usu }");
+                respon = await client.GetStringAsync($"api/login?usuario={ Uri.EscapeDataString(usu) }");
                 respon = JsonConvert.DeserializeObject<string>(respon);
             }
             catch (Exception ex)

@@ -352,6 +352,7 @@ namespace SolteNo.Views.Datos
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Alert("No se ha podido enviar el correo de verificación. Inténtelo de nuevo más tarde", "Quality App");
             }
         }
 

@@ -159,6 +159,7 @@ namespace SolteNo.Views.Login
                 }
             }
             } catch(Exception ex) {
+                UserDialogs.Instance.Alert("No se ha podido enviar el correo de recuperación de contraseña.", "Quality App");
             }
         }
     }
