@@ -1,7 +1,13 @@
 // Jobs 8 to 12 of shared/jobs.md: search, filters, an offer's detail with its map, signing up
 // (signed in, unverified, as a guest) and my offers; then the branches they rest on.
+using System.Collections.ObjectModel;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using SolteNo.Helpers;
+using SolteNo.Models.CustomModels;
+using SolteNo.Services.Data;
+using SolteNo.ViewModels.Ofertas;
+using Xamarin.Forms;
 
 namespace SolteNo.Tests
 {
@@ -186,6 +192,42 @@ namespace SolteNo.Tests
             Assert.Empty(Filas(phone));
             Assert.Contains("Todavía no se ha inscrito en ninguna oferta", phone.Screen);
             Assert.False(Inscrito(server, 1001, 504));
+        }
+
+        [Fact]
+        public async Task Mis_ofertas_que_fallan_no_devuelven_la_lista_general()
+        {
+            await using var server = TestPhone.StartServer(out var api);
+            using var phone = TestPhone.Start(api);
+            var datos = new DataOfertas();
+            Assert.Equal(6, (await datos.GetOfertasAsync(1001)).Count);
+
+            await server.StopAsync();
+            Assert.Empty(await datos.GetMisOfertasAsync(1001));
+        }
+
+        [Fact]
+        public void Filtro_guardado_se_aplica_a_la_lista_cargada()
+        {
+            using var phone = TestPhone.Start();
+            var ofertas = new ObservableCollection<CardDataModel>
+            {
+                new() { Id = 1, Titulo = "B", Poblacion = "Madrid" },
+                new() { Id = 2, Titulo = "A", Poblacion = "Sevilla" },
+                new() { Id = 3, Titulo = "A", Poblacion = "Madrid" },
+            };
+
+            var filas = phone.OnUi(() =>
+            {
+                Settings.SetGeneralSettings("PuestoTQ", "0");
+                Settings.SetGeneralSettings("PoblacionTQ", "1"); // Madrid, after "Sin Especificar"
+                var lista = new ListView();
+                new CardDataViewModel(null, null, ofertas, null, lista, false).ComprobarFiltradoAnterior(ofertas);
+                return lista.ItemsSource.Cast<CardDataModel>().Select(o => o.Id).ToList();
+            });
+
+            Assert.Equal(new[] { 1, 3 }, filas);
+            Assert.Equal(3, ofertas.Count);
         }
 
         [Fact]

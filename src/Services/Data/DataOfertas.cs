@@ -17,16 +17,18 @@ namespace SolteNo.Services.Data
     {
         private HttpClient client;
         /// <summary>
-        /// Shared field: after a failed call the lists return whatever the previous successful call
-        /// loaded.
+        /// One field per list: after a failed call each list returns whatever its previous
+        /// successful call loaded.
         /// </summary>
         private ObservableCollection<CardDataModel> listOfertas;
+        private ObservableCollection<CardDataModel> listMisOfertas;
         
         public DataOfertas()
         {
             client = new HttpClient();
             client.BaseAddress = new Uri($"{App.APIBackendUrl}/");
             listOfertas = new ObservableCollection<CardDataModel>();
+            listMisOfertas = new ObservableCollection<CardDataModel>();
         }
 
         /// <summary>
@@ -97,19 +99,18 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                // Same double decoding as GetOfertasAsync, and also returns the shared field on
-                // failure.
+                // Same double decoding as GetOfertasAsync; on failure its own field is returned.
                 var response = await client.GetStringAsync($"api/ofertas/MisOfertas?Candidato=" + solicitud.ToString());
                 var json = response;
                 var dt = Task.Run(() => JsonConvert.DeserializeObject<string>(json));
-                listOfertas = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<CardDataModel>>(dt.Result)).Result;
+                listMisOfertas = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<CardDataModel>>(dt.Result)).Result;
             }
 
             catch (Exception)
             {
             }
 
-            return listOfertas;
+            return listMisOfertas;
         }
     }
 }

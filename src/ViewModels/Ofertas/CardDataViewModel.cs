@@ -177,8 +177,7 @@ namespace SolteNo.ViewModels.Ofertas
         /// </summary>
         public async void LoadOfertas(bool bProvieneDeNoLogin = false)
         {
-            // IsBusy is checked here but never set to true in this class, so the guard relies on
-            // code elsewhere setting it.
+            // IsBusy is set to true only while a sign-up runs.
             if (IsBusy) { return; }
 
             try
@@ -239,20 +238,21 @@ namespace SolteNo.ViewModels.Ofertas
                     listPuestos.Insert(0, "Sin Especificar");
                     listPoblaciones.Insert(0, "Sin Especificar");
 
+                    // The list shows the filtered offers, as FilterOfertasPage leaves it; the
+                    // collection itself stays whole.
                     if (Settings.GetGeneralSettings("PuestoTQ") == "0" && Settings.GetGeneralSettings("PoblacionTQ") != "0")
                     {
                         // The saved index is parsed from the setting; a value outside the list or
                         // one that is not a number throws, and the catch below ignores it.
-                        cardDataCollection = (ObservableCollection<CardDataModel>)cardDataCollection.Where(x => x.Poblacion.Equals(listPoblaciones[int.Parse(Settings.GetGeneralSettings("PoblacionTQ"))]));
+                        listView.ItemsSource = cardDataCollection.Where(x => x.Poblacion.Equals(listPoblaciones[int.Parse(Settings.GetGeneralSettings("PoblacionTQ"))]));
                     }
                     else if (Settings.GetGeneralSettings("PoblacionTQ") == "0" && Settings.GetGeneralSettings("PuestoTQ") != "0")
                     {
-                        cardDataCollection = (ObservableCollection<CardDataModel>)cardDataCollection.Where(x => x.Titulo.Equals(listPuestos[int.Parse(Settings.GetGeneralSettings("PuestoTQ"))]));
+                        listView.ItemsSource = cardDataCollection.Where(x => x.Titulo.Equals(listPuestos[int.Parse(Settings.GetGeneralSettings("PuestoTQ"))]));
                     }
                     else
                     {
-                        // With both settings non-zero, only the town filter is applied.
-                        cardDataCollection = (ObservableCollection<CardDataModel>)cardDataCollection.Where(x => x.Poblacion.Equals(listPoblaciones[int.Parse(Settings.GetGeneralSettings("PoblacionTQ"))]));
+                        listView.ItemsSource = cardDataCollection.Where(x => x.Titulo.Equals(listPuestos[int.Parse(Settings.GetGeneralSettings("PuestoTQ"))]) && x.Poblacion.Equals(listPoblaciones[int.Parse(Settings.GetGeneralSettings("PoblacionTQ"))]));
                     }
                 }
             }
@@ -302,6 +302,7 @@ namespace SolteNo.ViewModels.Ofertas
             bool bInscribirse = false;
 
             if (IsBusy) { return bInscribirse; }
+            IsBusy = true;
 
             try
             {
@@ -382,11 +383,12 @@ namespace SolteNo.ViewModels.Ofertas
                     //LLAMADA WEB SERVICE AL DESINSCRIBIRSE...
                     string strResultado = await DataOfertas.GetDesinscripcionAsync(itemSelected.Empresa, itemSelected.Centro, itemSelected.Oferta, login.Codigo);
 
-                    // On success only itemSelected is updated here; the matching entry in
-                    // CardDataCollection is not looked up.
+                    // On success the matching entry in CardDataCollection is updated too, as when
+                    // signing up.
                     if (strResultado.Split(';')[0].Equals("OK"))
                     {
                         itemSelected.EstaApuntado = false;
+                        CardDataCollection.First(x => x.Id == itemSelected.Id).EstaApuntado = false;
                         bDesinscribirse = true;
                     }
                 }

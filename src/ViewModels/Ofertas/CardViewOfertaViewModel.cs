@@ -107,13 +107,13 @@ namespace SolteNo.ViewModels.Ofertas
         IDataOfertas<CardDataModel> DataOfertas;
 
         /// <summary>
-        /// IsBusy is checked but never set to true here, so it does not stop a second tap while a
-        /// sign-up is in progress.
+        /// IsBusy stops a second tap while a sign-up is in progress.
         /// </summary>
         private async Task ExecuteInscribirmeCommand()
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             try
             {

@@ -102,9 +102,8 @@ namespace SolteNo.ViewModels.Ofertas
                 // Setting the collection to null first empties the bound list while the request
                 // runs.
                 CardDataCollection = null;
-                CardDataCollection = await DataOfertas.GetMisOfertasAsync(this.Login.Codigo);
-                // If the service returns null, Count throws and the catch leaves both empty flags
-                // as they were.
+                // A null reply from the service counts as an empty list.
+                CardDataCollection = await DataOfertas.GetMisOfertasAsync(this.Login.Codigo) ?? new ObservableCollection<CardDataModel>();
                 if (CardDataCollection.Count > 0)
                 {
                     IsListEmpty = false;
