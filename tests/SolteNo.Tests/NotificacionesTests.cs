@@ -4,6 +4,7 @@
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using PhoneStandIn;
 using SolteNo.Behaviors;
 using SolteNo.ViewModels.SMS;
 using SolteNo.Views.Notificaciones;
@@ -119,8 +120,23 @@ namespace SolteNo.Tests
 
             Assert.Contains("[alerta] Mensaje no enviado: No se ha podido enviar el mensaje, inténtelo de nuevo más tarde. "
                 + "KO;El mensaje no puede superar los 500 caracteres. [OK]", phone.Transcript);
-            Assert.DoesNotContain(largo, phone.Screen);
+            Assert.DoesNotContain(Filas(phone.Screen), f => f.Contains(largo));
             Assert.Equal(4, Conversacion(server, 1).Count);
+        }
+
+        [Fact]
+        public async Task Chat_abierto_sin_servidor_avisa_al_enviar()
+        {
+            await using var server = TestPhone.StartServer(out var api);
+            using var phone = Entrar(api, Trabajador, "Trabajador1");
+            phone.Do("menu", "tap Notificaciones");
+            phone.WaitFor("Cambio de turno");
+            await server.StopAsync();
+
+            phone.Do("tap Cambio de turno");
+            phone.WaitFor("[botón] Enviar");
+            phone.Do("type 1 Llegaré a las 14:00", "tap Enviar");
+            phone.WaitFor("Mensaje no enviado");
         }
 
         [Fact]
@@ -128,6 +144,9 @@ namespace SolteNo.Tests
         {
             await using var server = TestPhone.StartServer(out var api);
             using var phone = AbrirChat(api);
+            bool fueraDelHiloDeLaInterfaz = false;
+            PhonePlatform.Ui.Invoke(() => ((SMSViewModel)phone.CurrentPage.BindingContext).SMSChatCollection.CollectionChanged +=
+                (s, e) => fueraDelHiloDeLaInterfaz |= !PhonePlatform.Ui.IsCurrent);
             // A phone collects garbage at any time; the chat's timer must survive it.
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -137,6 +156,7 @@ namespace SolteNo.Tests
             // The timer's first round comes 20 s after the chat opened: give it one more round.
             if (!phone.Phone.Wait("[fila] Te esperamos en la nave 2")) phone.WaitFor("[fila] Te esperamos en la nave 2");
             phone.Phone.Settle();
+            Assert.False(fueraDelHiloDeLaInterfaz);
             Assert.Equal(0, Conversacion(server, 1).Count(m => m.Emisor == "EMPRESA" && m.Estado != "L"));
 
             // Once the chat is left, a new company message stays unread (past the timer's 20 s).

@@ -223,9 +223,9 @@ namespace SolteNo.ViewModels.SMS
                     // 31 characters become 28. Messages of 26 to 30 characters are kept whole.
                     smsNuevo.Texto = (TextoEnviar.Value.Length > 30) ? TextoEnviar.Value.Substring(0, 25) + "..." : TextoEnviar.Value;
                     smsNuevo.TextoExtendido = TextoEnviar.Value;
-                    // The title is copied from the first loaded message, so an empty conversation
-                    // throws here and nothing is sent.
-                    smsNuevo.Titulo = SMSChatCollection[0].Titulo; 
+                    // The title is the conversation's, so it is there even if its messages did not
+                    // load.
+                    smsNuevo.Titulo = chat.Titulo; 
                     smsNuevo.Centro = chat.Centro;
                     smsNuevo.Cliente = chat.Cliente;
                     smsNuevo.CentroCliente = chat.CentroCliente;
@@ -244,7 +244,7 @@ namespace SolteNo.ViewModels.SMS
                     MessagingCenter.Send(this, "paso", "1");
                     
                     // The message is shown and the box cleared before the server answers. On a
-                    // "KO" reply it is removed again from the list.
+                    // "KO" reply it is removed again from the list and its text goes back to the box.
                     SMSChatCollection.Add(smsNuevo);
 
                     TextoEnviar.Value = "";
@@ -260,6 +260,7 @@ namespace SolteNo.ViewModels.SMS
                         ErrorSMS = resultado;
                         DisplayInvalidSMSPrompt();
                         SMSChatCollection.Remove(smsNuevo);
+                        TextoEnviar.Value = smsNuevo.TextoExtendido;
                     }
 
                     SMS lastSms = SMSChatCollection[SMSChatCollection.Count - 1];

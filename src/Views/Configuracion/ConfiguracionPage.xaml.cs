@@ -27,7 +27,8 @@ namespace SolteNo.Views.Configuracion
 			{
 				var msg = viewModel.ErrorSMS;
 				// After a failure the switch is set back to the view model's value before the
-				// message appears.
+				// message appears; bPaso is cleared so that this makes no new request.
+				bPaso = false;
 				switchNotificaciones.IsToggled = viewModel.IsChecked;
 				DisplayAlert("Recepción de Notificaciones", msg, "OK");
 				bPaso = true;

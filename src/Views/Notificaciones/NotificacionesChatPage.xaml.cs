@@ -86,10 +86,11 @@ namespace SolteNo.Views.Notificaciones
             TimeSpan period = TimeSpan.FromSeconds(20);
             try
             {
-                // The timer callback runs on a thread-pool thread every 20 seconds, first after 20
-                // seconds, while the page is shown: the page keeps the Timer (one only held by a
-                // local variable is collected and stops) and disposes it when the page disappears.
-                timer = new Timer(async e =>
+                // The timer fires on a thread-pool thread every 20 seconds, first after 20 seconds,
+                // while the page is shown, and hands its work to the main thread, which owns the
+                // bound collection: the page keeps the Timer (one only held by a local variable is
+                // collected and stops) and disposes it when the page disappears.
+                timer = new Timer(e => Device.BeginInvokeOnMainThread(async () =>
                 {
                     if (viewModel.SMSChatCollection != null)
                     {
@@ -130,7 +131,7 @@ namespace SolteNo.Views.Notificaciones
                             }
                         }
                     }
-                }, null, dueTime, period);
+                }), null, dueTime, period);
             }
             catch (Exception ex) { }
         }
