@@ -11,7 +11,7 @@ namespace SolteNo.Tests
         /// <summary>From the login page to RegisterPage2 with the given email and passwords.</summary>
         static void HastaDatosPersonales(TestPhone phone, string email = Nuevo, string repetida = "Nuevo1")
         {
-            phone.Do("tap Regístrese", "type 1 " + email, "type 2 Nuevo1", "type 3 " + repetida, "tap Continuar");
+            phone.Do("tap Regístrese", "type 1 " + email, "type 2 Nuevo1", "type 3 " + repetida, "toggle 1", "tap Continuar");
             phone.WaitFor("Datos personales");
         }
 
@@ -30,7 +30,10 @@ namespace SolteNo.Tests
 
             phone.Do("tap Regístrese", "tap Política de Privacidad y Aviso Legal");
             Assert.Contains("[alerta] Política de Privacidad y Aviso Legal: " + estado.RGPD, phone.Transcript);
-            phone.Do("toggle 1", "type 1 " + Nuevo, "type 2 Nuevo1", "type 3 Nuevo1", "tap Continuar");
+            phone.Do("type 1 " + Nuevo, "type 2 Nuevo1", "type 3 Nuevo1", "tap Continuar");
+            phone.WaitFor("Es necesario que acepte la Política de Privacidad y Aviso Legal.");
+            Assert.DoesNotContain("Datos personales", phone.Screen);
+            phone.Do("toggle 1", "tap Continuar");
             phone.WaitFor("Datos personales");
             Assert.Contains("[selector 1]: DNI {0: DNI | 1: NIE | 2: Pasaporte}", phone.Screen);
             phone.Do("type 1 Ana", "type 2 Ruiz", "type 3 Gil", "type 4 11111111h", "type 5 (600) 111-222", "tap Registrarse");
@@ -72,7 +75,7 @@ namespace SolteNo.Tests
             await using var server = TestPhone.StartServer(out var api);
             using var phone = TestPhone.Start(api);
 
-            phone.Do("tap Regístrese", "type 1 " + Nuevo, "type 2 Nuevo1", "type 3 Nuevo2", "tap Continuar");
+            phone.Do("tap Regístrese", "toggle 1", "type 1 " + Nuevo, "type 2 Nuevo1", "type 3 Nuevo2", "tap Continuar");
             Assert.Contains("[campo 3]: ******\nLa contraseña y su confirmación, no coinciden", phone.Screen);
             Assert.DoesNotContain("Datos personales", phone.Screen);
 
@@ -94,6 +97,21 @@ namespace SolteNo.Tests
             phone.Do("pick 1 1", "tap Registrarse");
             phone.WaitFor("Registro finalizado con éxito");
             Assert.Equal(("2", "X1234567L"), (Usuario(server, Nuevo).TipoIden, Usuario(server, Nuevo).NIF));
+        }
+
+        [Fact]
+        public async Task Sin_tipos_de_identificador_se_registra_sin_identificador()
+        {
+            await using var server = TestPhone.StartServer(out var api);
+            var estado = server.Services.GetRequiredService<Backend.Estado>();
+            lock (estado) estado.TiposIdentificador.Clear();
+            using var phone = TestPhone.Start(api);
+            HastaDatosPersonales(phone);
+
+            phone.Do("type 1 Ana", "type 2 Ruiz", "tap Registrarse");
+            phone.WaitFor("Registro finalizado con éxito");
+            Assert.Equal("0", Usuario(server, Nuevo).TipoIden);
+            Assert.Empty(phone.Phone.Errors);
         }
 
         [Fact]

@@ -73,8 +73,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                // The user name is appended without escaping.
-                var response = client.GetStringAsync($"api/Register/GetValidUser?usu=" + user).Result;
+                var response = client.GetStringAsync($"api/Register/GetValidUser?usu=" + Uri.EscapeDataString(user)).Result;
                 var json = response;
                 var ret = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 

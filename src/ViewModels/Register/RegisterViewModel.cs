@@ -265,8 +265,10 @@ namespace SolteNo.ViewModels.Register
                 _repeatPassword.IsValid = true;                
             }
 
-            // Acceptance is measured by IsRGPDTapped, not by the IsRGPDChecked toggle.
-            return (isValidUserName && isValidPassword && isValidRepeatPassword && IsRGPDTapped);
+            // The privacy notice must be accepted with the IsRGPDChecked toggle.
+            if (!IsRGPDChecked)
+                UserDialogs.Instance.Alert("Es necesario que acepte la Política de Privacidad y Aviso Legal.", "Quality App");
+            return (isValidUserName && isValidPassword && isValidRepeatPassword && IsRGPDTapped && IsRGPDChecked);
         }
 
         /// <summary>Método que valida el campo UserName</summary> 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SolteNo.Models.Register;
 using Xamarin.Forms;
 using SolteNo.Validations;
@@ -278,7 +279,7 @@ namespace SolteNo.ViewModels.Register
                 {
                     // Server call made while the loading dialog is shown. False means the ID is
                     // wrong for the selected type or is already registered.
-                    validNIF = DataRegister.GetValidNIF(NIF.Value, TipoIdenSeleccionado.Codigo.ToString());
+                    validNIF = DataRegister.GetValidNIF(NIF.Value, TipoIdenSeleccionado?.Codigo.ToString());
                     if (!validNIF)
                     {
                         NIF.Errors.Add("NIF incorrecto o ya registrado. (Si tienes algún problema para registrarte o si ya has registrado tu CV y no recuerdas el usuario/contraseña, ponte en contacto con nosotros)");
@@ -332,6 +333,7 @@ namespace SolteNo.ViewModels.Register
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             try
             {
@@ -350,7 +352,7 @@ namespace SolteNo.ViewModels.Register
 
                         if (TipoIdenSeleccionado == null)
                         {
-                            TipoIdenSeleccionado.Codigo = 0;
+                            TipoIdenSeleccionado = new TipoIdentificador { Codigo = 0 };
                         }
 
                         if (NIF.Value == null)
@@ -362,9 +364,8 @@ namespace SolteNo.ViewModels.Register
                             TelefMovil.Value = "";
                         }
 
-                        // The phone is cleaned the same way as in Validate, except that commas are
-                        // kept here.
-                        var reg = new Models.Register.Register(Usuario, Password, Nombre.Value.ToString(), Apellido1.Value.ToString(), Apellido2.Value.ToString(), TipoIdenSeleccionado.Codigo.ToString(), NIF.Value.ToString(), TelefMovil.Value.Replace("+", "").Replace("%2b","").Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", "").Trim().ToString());
+                        // The phone is cleaned the same way as in Validate.
+                        var reg = new Models.Register.Register(Usuario, Password, Nombre.Value.ToString(), Apellido1.Value.ToString(), Apellido2.Value.ToString(), TipoIdenSeleccionado.Codigo.ToString(), NIF.Value.ToString(), TelefMovil.Value.Replace("+", "").Replace("%2b","").Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", "").Replace(",", "").Trim().ToString());
 
                         // Obtenemos la respuesta del Servidor
                         string sms = await DataRegister.PostUsuarioAsync(reg);
@@ -410,13 +411,12 @@ namespace SolteNo.ViewModels.Register
         }
 
         /// <summary>
-        /// The first returned type becomes the default selection, so this expects at least one
-        /// entry.
+        /// The first returned type becomes the default selection; with none, no type is selected.
         /// </summary>
         async void LoadTiposNIFAsync()
         {
             ListTiposNIF = await DataRegister.GetTiposNIF();
-            TipoIdenSeleccionado = ListTiposNIF[0];
+            TipoIdenSeleccionado = ListTiposNIF.FirstOrDefault();
             RaisePropertyChanged(() => TipoIdenSeleccionado);
         }
         #endregion

@@ -60,6 +60,7 @@ namespace SolteNo.ViewModels.Register
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             try
             {
