@@ -157,23 +157,11 @@ namespace SolteNo.Tests
             Acceder(otra, Trabajador, "Nueva1");
             Assert.Equal(0, Logins(otra));
             Assert.Equal(7, Menu(otra).Count);
-        }
 
-        [Fact]
-        public async Task Error_del_servidor_al_reanudar_la_sesion_avisa_y_deja_el_login()
-        {
-            await using var server = TestPhone.StartServer(out var api);
-            string ajustes;
-            using (var phone = TestPhone.Start(api))
-            {
-                ajustes = phone.SettingsFile;
-                Acceder(phone, Trabajador, "Trabajador1");
-            }
-
-            // The server answers the resumed login with an error status (404 outside its routes).
-            using var otra = TestPhone.Start(server.Urls.First() + "/otra", settingsFile: ajustes);
-            otra.WaitFor("No se ha podido regresar a la sesión activa");
-            Assert.Equal(1, Logins(otra));
+            // The server answers the next resumed login with an error status (404 outside its routes).
+            using var tercera = TestPhone.Start(server.Urls.First() + "/otra", settingsFile: ajustes);
+            tercera.WaitFor("No se ha podido regresar a la sesión activa");
+            Assert.Equal(1, Logins(tercera));
         }
 
         [Fact]
