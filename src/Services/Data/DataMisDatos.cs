@@ -24,8 +24,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = await client.GetStringAsync($"api/MisDatos/GetHayVestuario");
-                var json = response;
+                var json = await client.GetStringAsync($"api/MisDatos/GetHayVestuario");
                 // The body is a JSON-encoded string, so it is decoded once to get the bare value.
                 var resultado = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 

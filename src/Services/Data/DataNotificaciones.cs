@@ -34,18 +34,18 @@ namespace SolteNo.Services.Data
             {
                 // Throws if the setting is missing; the catch then returns the exception text
                 // instead of "KO".
-                var settingstr = Settings.GetGeneralSettings("TokenDeviceTQ").ToString();
+                var token = Settings.GetGeneralSettings("TokenDeviceTQ").ToString();
                 // Sent as id alongside the stored token and the platform name, so the backend can
                 // tell devices apart.
-                var tokenObtained = CrossDeviceInfo.Current.GenerateAppId();
-                var sl = Device.RuntimePlatform;
+                var idApp = CrossDeviceInfo.Current.GenerateAppId();
+                var sistemaOperativo = Device.RuntimePlatform;
 
                 var json = JsonConvert.SerializeObject(login);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                 // Values are concatenated into the query without escaping, so a token with '&' or
                 // '=' would split.
-                HttpResponseMessage response = await client.PostAsync($"api/notificaciones/add?token=" + settingstr + "&id=" + tokenObtained + "&so=" + sl, content);
+                HttpResponseMessage response = await client.PostAsync($"api/notificaciones/add?token=" + token + "&id=" + idApp + "&so=" + sistemaOperativo, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -70,8 +70,7 @@ namespace SolteNo.Services.Data
 
             try
             {
-                var response = await client.GetStringAsync($"api/Notificaciones/putestado?empresa=" + emp.ToString() + "&codigo=" + cod.ToString() + "&estado=" + estado);
-                var json = response;
+                var json = await client.GetStringAsync($"api/Notificaciones/putestado?empresa=" + emp.ToString() + "&codigo=" + cod.ToString() + "&estado=" + estado);
                 // Task.Run(...).Result runs the deserialization on the thread pool and waits for
                 // it.
                 sResp = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
@@ -94,8 +93,7 @@ namespace SolteNo.Services.Data
 
             try
             {
-                var response = await client.GetStringAsync($"api/Notificaciones/estado?empresa=" + emp.ToString() + "&codigo=" + cod.ToString());
-                var json = response;
+                var json = await client.GetStringAsync($"api/Notificaciones/estado?empresa=" + emp.ToString() + "&codigo=" + cod.ToString());
                 sResp = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 
 

@@ -38,11 +38,10 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = await client.GetStringAsync($"api/Ofertas/Inscripcion?Candidato=" + solicitud.ToString() +
+                var json = await client.GetStringAsync($"api/Ofertas/Inscripcion?Candidato=" + solicitud.ToString() +
                                                                                     "&Empresa=" + emp.ToString() +
                                                                                     "&Centro=" + cen.ToString() +
                                                                                     "&Oferta=" + oferta.ToString());
-                var json = response;
 
                 return  Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result; 
                  
@@ -61,11 +60,10 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = await client.GetStringAsync($"api/Ofertas/Desinscripcion?Candidato=" + solicitud.ToString() +
+                var json = await client.GetStringAsync($"api/Ofertas/Desinscripcion?Candidato=" + solicitud.ToString() +
                                                                                     "&Empresa=" + emp.ToString() +
                                                                                     "&Centro=" + cen.ToString() +
                                                                                     "&Oferta=" + oferta.ToString());
-                var json = response;
 
                 return Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;                
             }
@@ -80,8 +78,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = await client.GetStringAsync($"api/ofertas/ofertas?solicitud={ solicitud.ToString() }");
-                var json = response;
+                var json = await client.GetStringAsync($"api/ofertas/ofertas?solicitud={ solicitud.ToString() }");
                 // The body is a JSON string that itself holds the JSON array, so it is decoded
                 // twice.
                 var dt = Task.Run(() => JsonConvert.DeserializeObject<string>(json));
@@ -100,8 +97,7 @@ namespace SolteNo.Services.Data
             try
             {
                 // Same double decoding as GetOfertasAsync; on failure its own field is returned.
-                var response = await client.GetStringAsync($"api/ofertas/MisOfertas?Candidato=" + solicitud.ToString());
-                var json = response;
+                var json = await client.GetStringAsync($"api/ofertas/MisOfertas?Candidato=" + solicitud.ToString());
                 var dt = Task.Run(() => JsonConvert.DeserializeObject<string>(json));
                 listMisOfertas = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<CardDataModel>>(dt.Result)).Result;
             }

@@ -30,8 +30,7 @@ namespace SolteNo.Services.Data
             try
             {
                 // .Result blocks the calling thread until the request completes.
-                var response = client.GetStringAsync($"api/Register/GetTiposIdentificador").Result;
-                var json = response;
+                var json = client.GetStringAsync($"api/Register/GetTiposIdentificador").Result;
                 var resultado = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 
                 // Double decoding: the reply is a JSON string holding the list; on failure the
@@ -53,8 +52,7 @@ namespace SolteNo.Services.Data
             var text = "";
             try
             {
-                var response = client.GetStringAsync($"api/Register/GetRGPD").Result;
-                text = response;
+                text = client.GetStringAsync($"api/Register/GetRGPD").Result;
 
                 text = JsonConvert.DeserializeObject<string>(text);
             }
@@ -73,8 +71,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = client.GetStringAsync($"api/Register/GetValidUser?usu=" + Uri.EscapeDataString(user)).Result;
-                var json = response;
+                var json = client.GetStringAsync($"api/Register/GetValidUser?usu=" + Uri.EscapeDataString(user)).Result;
                 var ret = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 
                 if (ret.Equals("OK"))
@@ -96,8 +93,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = client.GetStringAsync($"api/Register/GetNIFValido?NIF=" + nif + "&TipoIden=" + tipoiden).Result;
-                var json = response;
+                var json = client.GetStringAsync($"api/Register/GetNIFValido?NIF=" + nif + "&TipoIden=" + tipoiden).Result;
                 var ret = Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
 
                 if (ret.Equals("OK"))
@@ -120,7 +116,7 @@ namespace SolteNo.Services.Data
         {
             FuncionesGlobales cripto = new FuncionesGlobales();
             // Default reply keeps the "KO;" prefix, so a non-success status also reads as failure.
-            string sResponseResgister = "KO;Lo sentimos, no se ha podido crear el usuario, inténtelo de nuevo más tarde.";
+            string sResponseRegister = "KO;Lo sentimos, no se ha podido crear el usuario, inténtelo de nuevo más tarde.";
             try
             {
                 // Any null name, NIF or phone field throws and ends up as the default message plus
@@ -145,15 +141,15 @@ namespace SolteNo.Services.Data
                 HttpResponseMessage response = await client.PostAsync($"api/register/PostUsuario", content);
                 if (response.IsSuccessStatusCode)
                 {
-                    sResponseResgister = JsonConvert.DeserializeObject<string>(await response.Content.ReadAsStringAsync());
+                    sResponseRegister = JsonConvert.DeserializeObject<string>(await response.Content.ReadAsStringAsync());
                 }
             }
             catch (Exception ex)
             {
-                sResponseResgister += " " + ex.Message;
+                sResponseRegister += " " + ex.Message;
             }
 
-            return sResponseResgister;
+            return sResponseRegister;
         }
 
         /// <summary>
@@ -163,8 +159,7 @@ namespace SolteNo.Services.Data
         {
             try
             {
-                var response = client.GetStringAsync($"api/Register/GetEmailBienvenida?Codigo=" + codigo.ToString()).Result;
-                var json = response;
+                var json = client.GetStringAsync($"api/Register/GetEmailBienvenida?Codigo=" + codigo.ToString()).Result;
                 return Task.Run(() => JsonConvert.DeserializeObject<string>(json)).Result;
             }
             catch (Exception ex)

@@ -88,8 +88,7 @@ namespace SolteNo.Services.Data
 
             try
             {
-                var response = await client.GetStringAsync($"api/Notificaciones/sms?empresa=" + empresaconversacion.ToString() + "&codigo=" + login.Codigo.ToString() + "&codigoconversacion=" + codigoconversacion.ToString());
-                var json = response;
+                var json = await client.GetStringAsync($"api/Notificaciones/sms?empresa=" + empresaconversacion.ToString() + "&codigo=" + login.Codigo.ToString() + "&codigoconversacion=" + codigoconversacion.ToString());
                 // Decoded once: this endpoint returns the collection itself, not a string holding
                 // it.
                 collectionSMS = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<SMS>>(json)).Result;
@@ -109,8 +108,7 @@ namespace SolteNo.Services.Data
 
             try
             {
-                var response = await client.GetStringAsync($"api/Notificaciones/chats?empresa=" + login.Empresa.ToString() + "&codigo=" + login.Codigo.ToString());
-                var json = response;
+                var json = await client.GetStringAsync($"api/Notificaciones/chats?empresa=" + login.Empresa.ToString() + "&codigo=" + login.Codigo.ToString());
                 collectionSMS = Task.Run(() => JsonConvert.DeserializeObject<ObservableCollection<SMS>>(json)).Result;
             }
             catch (Exception)
@@ -128,8 +126,7 @@ namespace SolteNo.Services.Data
 
             try
             {
-                var response = await client.GetStringAsync($"api/Notificaciones/pendientes?empresa=" + login.Empresa.ToString() + "&codigo=" + login.Codigo.ToString());
-                var json = response;
+                var json = await client.GetStringAsync($"api/Notificaciones/pendientes?empresa=" + login.Empresa.ToString() + "&codigo=" + login.Codigo.ToString());
                 lPendientes = Task.Run(() => JsonConvert.DeserializeObject<long>(json)).Result;
             }
             catch (Exception)

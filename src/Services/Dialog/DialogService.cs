@@ -11,8 +11,7 @@ namespace SolteNo.Services.Dialog
         public Task ShowAlertAsync(string message, string title, string buttonLabel)
         {
             // The returned task completes when the user dismisses the alert.
-            var result = UserDialogs.Instance.AlertAsync(message, title, buttonLabel);
-            return result;
+            return UserDialogs.Instance.AlertAsync(message, title, buttonLabel);
         }
     }
 }
