@@ -45,7 +45,7 @@ namespace SolteNo
             var activityIndicatorColor = new OnPlatform<Color>();
             activityIndicatorColor.Platforms.Add(new On
             {
-                Platform = new List<string> { "iOS" },
+                Platform = new List<string> { Device.iOS },
                 Value = resources["iOSDefaultTintColor"]
             });
             resources.Add("ActivityIndicatorColor", activityIndicatorColor);
@@ -79,7 +79,7 @@ namespace SolteNo
             var baseButtonBorderRadius = new OnPlatform<double>();
             baseButtonBorderRadius.Platforms.Add(new On
             {
-                Platform = new List<string> { "iOS" },
+                Platform = new List<string> { Device.iOS },
                 Value = "6"
             });
             resources.Add("BaseButtonBorderRadius", baseButtonBorderRadius);
@@ -87,7 +87,7 @@ namespace SolteNo
             var baseButtonBorderWidth = new OnPlatform<double>();
             baseButtonBorderWidth.Platforms.Add(new On
             {
-                Platform = new List<string> { "iOS", "Android" },
+                Platform = new List<string> { Device.iOS, Device.Android },
                 Value = "0"
             });
             resources.Add("BaseButtonBorderWidth", baseButtonBorderWidth);

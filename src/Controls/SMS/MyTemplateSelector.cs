@@ -21,11 +21,11 @@ namespace SolteNo.Controls.SMS
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (item is Models.CustomModels.SMS view)
+            if (item is Models.CustomModels.SMS sms)
             {
                 // Only the exact, case-sensitive sender "EMPRESA" gets the company bubble; any
                 // other value, including null, falls to the receptor cell.
-                if (view.Emisor == "EMPRESA") return emisorDataTemplate;
+                if (sms.Emisor == "EMPRESA") return emisorDataTemplate;
                 else return receptorDataTemplate;
             }
             // Items that are not SMS get no template.

@@ -35,7 +35,7 @@ namespace SolteNo.Views.Comun
             // On Android, links to .pdf, .doc or .docx go to the device instead of the web view.
             // URLs containing firmapdf.aspx or visorpdf.aspx are excluded so those pages stay in
             // the web view.
-            if (Device.RuntimePlatform == "Android" && 
+            if (Device.RuntimePlatform == Device.Android && 
                 !e.Url.ToLower().Contains("firmapdf.aspx") &&
                 !e.Url.ToLower().Contains("visorpdf.aspx"))
             {

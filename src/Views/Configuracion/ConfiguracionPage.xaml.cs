@@ -25,12 +25,11 @@ namespace SolteNo.Views.Configuracion
 			BindingContext = viewModel = new ConfiguracionViewModel(login, Navigation);
 			viewModel.DisplayEstadoPrompt += () =>
 			{
-				var msg = viewModel.ErrorSMS;
 				// After a failure the switch is set back to the view model's value before the
 				// message appears; bPaso is cleared so that this makes no new request.
 				bPaso = false;
 				switchNotificaciones.IsToggled = viewModel.IsChecked;
-				DisplayAlert("Recepción de Notificaciones", msg, "OK");
+				DisplayAlert("Recepción de Notificaciones", viewModel.ErrorSMS, "OK");
 				bPaso = true;
 			};
 			viewModel.DisplayOKEstadoPrompt += () =>

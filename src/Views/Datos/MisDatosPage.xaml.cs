@@ -337,10 +337,10 @@ namespace SolteNo.Views.Datos
 
                 if (await UserDialogs.Instance.ConfirmAsync(config))
                 {
-                    string datos = (DependencyService.Get<IDataRegister<Register>>() ?? new DataRegister()).GetEmailBienvenida(int.Parse(login.Codigo.ToString()));
-                    string[] codigo = datos.Split(';');
+                    string respuesta = (DependencyService.Get<IDataRegister<Register>>() ?? new DataRegister()).GetEmailBienvenida(int.Parse(login.Codigo.ToString()));
+                    string[] partes = respuesta.Split(';');
 
-                    if (codigo[0].Equals("OK"))
+                    if (partes[0].Equals("OK"))
                     {
                         UserDialogs.Instance.Alert("¡Correo de verificación enviado con éxito! Acceda al link que se le indica en el correo, y vuelva a entrar en la aplicación.", "Quality App");
                     }

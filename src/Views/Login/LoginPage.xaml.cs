@@ -148,14 +148,14 @@ namespace SolteNo.Views.Login
 
             // The loading dialog is disposed when the block ends, on success or on an exception.
             using (UserDialogs.Instance.Loading("Enviando correo...")) {
-                var SData = await dataStore.GetEmailRecuperaciónAsync(Usuario.Text.Trim());
+                var respuesta = await dataStore.GetEmailRecuperaciónAsync(Usuario.Text.Trim());
                 // The reply is "status;message": "OK" in the first part means sent, otherwise the
                 // second part is the reason shown to the user.
-                var _Data = SData.Split(';');
-                if (_Data[0].Equals("OK")) {
+                var partes = respuesta.Split(';');
+                if (partes[0].Equals("OK")) {
                     UserDialogs.Instance.Alert("¡Correo de recuperación enviado con éxito! Acceda al link que se le indica en el correo, para cambiar la contraseña.", "Quality App");
                 } else {
-                    UserDialogs.Instance.Alert("No se ha podido enviar el correo de recuperación de contraseña. "+_Data[1], "Quality App");
+                    UserDialogs.Instance.Alert("No se ha podido enviar el correo de recuperación de contraseña. "+partes[1], "Quality App");
                 }
             }
             } catch(Exception ex) {

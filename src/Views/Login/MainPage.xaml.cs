@@ -28,10 +28,7 @@ namespace SolteNo.Views.Login
 
         public MainPage(bool bAbrePorNotificacion = false)
         {
-            LoginViewModel loginViewModel = new LoginViewModel();
-            FuncionesGlobales funcionesGlobales = new FuncionesGlobales();
-
-            if (Settings.GetGeneralSettings("SessionActivaTQ") != null && Settings.GetGeneralSettings("SessionActivaTQ").ToString() == "S")
+            if (Settings.GetGeneralSettings("SessionActivaTQ") != null && Settings.GetGeneralSettings("SessionActivaTQ") == "S")
             {
             }
 
@@ -78,14 +75,12 @@ namespace SolteNo.Views.Login
 
                 MessagingCenter.Subscribe<LoginViewModel, string>(this, "modo", (sender, args) =>
                 {
-                    var loginmodo = args;
-                    modo = loginmodo;
+                    modo = args;
                 });
 
                 MessagingCenter.Subscribe<LoginViewModel, Models.Login>(this, "result", (sender, args) =>
                 {
-                    var loginResult = args;
-                    login = loginResult;
+                    login = args;
 
                     MessagingCenter.Unsubscribe<MainPage>(this, "modo");
                     MessagingCenter.Unsubscribe<MainPage>(this, "result");
@@ -164,8 +159,7 @@ namespace SolteNo.Views.Login
 
                 MessagingCenter.Subscribe<App, string>(this, "modo", (sender, args) =>
                 {
-                    var logInmodo = args;
-                    modo = logInmodo;
+                    modo = args;
                 });
 
                 MessagingCenter.Subscribe<App, Models.Login>(this, "result", (sender, args) =>
@@ -178,8 +172,7 @@ namespace SolteNo.Views.Login
                     }
                     else
                     {
-                        var loginResult = args;
-                        login = loginResult;
+                        login = args;
                         MessagingCenter.Unsubscribe<MainPage>(this, "modo");
                         MessagingCenter.Unsubscribe<MainPage>(this, "result");
 
@@ -238,14 +231,12 @@ namespace SolteNo.Views.Login
 
                 MessagingCenter.Subscribe<LoginViewModel, CardDataModel>(this, "itemselected", (sender, args) =>
                 {
-                    var sitemselected = args;
-                    itemSelected = sitemselected;
+                    itemSelected = args;
                 });
 
                 MessagingCenter.Subscribe<LoginViewModel, ObservableCollection<CardDataModel>>(this, "carddatamodel", (sender, args) =>
                 {
-                    var scarddatamodel = args;
-                    cardDataModel = scarddatamodel;
+                    cardDataModel = args;
 
                     MessagingCenter.Unsubscribe<MainPage>(this, "modo");
                     MessagingCenter.Unsubscribe<MainPage>(this, "result");
@@ -364,9 +355,8 @@ namespace SolteNo.Views.Login
         {
             try
             {
-                FuncionesGlobales funcionesGlobales = new FuncionesGlobales();
-                NotificacionesViewModel notificacionesViewModel2 = new NotificacionesViewModel(login);
-                notificacionesViewModel2.LoadNumSMS();
+                NotificacionesViewModel notificacionesViewModel = new NotificacionesViewModel(login);
+                notificacionesViewModel.LoadNumSMS();
 
                 Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
                 if (login != null)
@@ -390,9 +380,9 @@ namespace SolteNo.Views.Login
                     circleImageUsuario.IsVisible = false;
                 }
 
-                string sNotifAbrerAppPorIOS = (Settings.GetGeneralSettings("NotificacionAbreiOSTQ") == null) ? "N" : Settings.GetGeneralSettings("NotificacionAbreiOSTQ");
+                string sNotifAbrirAppPorIOS = (Settings.GetGeneralSettings("NotificacionAbreiOSTQ") == null) ? "N" : Settings.GetGeneralSettings("NotificacionAbreiOSTQ");
 
-                if (sNotifAbrerAppPorIOS == "S")
+                if (sNotifAbrirAppPorIOS == "S")
                 {
                     Settings.SetGeneralSettings("NotificacionAbreiOSTQ", null); //Que se ha tratado
                     NotificacionEniOSClickeada();
@@ -460,11 +450,11 @@ namespace SolteNo.Views.Login
 
                         try
                         {
-                            FuncionesGlobales funcionesGlobales2 = new FuncionesGlobales();
+                            FuncionesGlobales funcionesGlobales = new FuncionesGlobales();
 
                             using (UserDialogs.Instance.Loading("Accediendo..."))
                             {
-                                Device.OpenUri(new Uri(string.Format("{0}?1={1}&2={2}&3=FD", App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx", funcionesGlobales2.Encrypt(Settings.GetGeneralSettings("UsuarioTQ")), HttpUtility.UrlEncode(Settings.GetGeneralSettings("PasswordTQ")))));
+                                Device.OpenUri(new Uri(string.Format("{0}?1={1}&2={2}&3=FD", App.WebPeldeZaUrl + "/Candi/CandiLoginAuto.aspx", funcionesGlobales.Encrypt(Settings.GetGeneralSettings("UsuarioTQ")), HttpUtility.UrlEncode(Settings.GetGeneralSettings("PasswordTQ")))));
                                 IsPresented = false;
 
                                 MenuItemsListView.SelectedItem = null;

@@ -60,7 +60,7 @@ namespace SolteNo.Views.Notificaciones
                         {
                             // iOS scrolls the last message into view with MakeVisible; other
                             // platforms align it to the top with Start.
-                            if (Device.RuntimePlatform == "iOS")
+                            if (Device.RuntimePlatform == Device.iOS)
                             {
                                 SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.MakeVisible, false);
                             }
@@ -94,28 +94,27 @@ namespace SolteNo.Views.Notificaciones
                 {
                     if (viewModel.SMSChatCollection != null)
                     {
-                        ObservableCollection<SolteNo.Models.CustomModels.SMS> mensajes = await viewModel.ListMisSMSChat();
-                        ObservableCollection<CustomModels.SMS> basePadre = mensajes;
-                        for (int i = 0; i < basePadre.Count; i++)
+                        ObservableCollection<CustomModels.SMS> mensajes = await viewModel.ListMisSMSChat();
+                        for (int i = 0; i < mensajes.Count; i++)
                         {
                             // A message counts as already shown when any item has the same Fecha,
                             // so two messages with equal Fecha keep only the first and the check
                             // scans the whole collection for each fetched item.
-                            if (viewModel.SMSChatCollection.FirstOrDefault(x => x.Fecha == basePadre[i].Fecha) == null)
+                            if (viewModel.SMSChatCollection.FirstOrDefault(x => x.Fecha == mensajes[i].Fecha) == null)
                             {
                                 // Messages whose Emisor is "TRABAJADOR" are never added by this
                                 // loop, only messages from others, so the worker's own sent
                                 // messages are not appended here.
-                                if (basePadre[i].Emisor != "TRABAJADOR")
+                                if (mensajes[i].Emisor != "TRABAJADOR")
                                 {
-                                    viewModel.SMSChatCollection.Add(basePadre[i]);
-                                    viewModel.UpdateEstadoSMS(login, basePadre[i], "L");
+                                    viewModel.SMSChatCollection.Add(mensajes[i]);
+                                    viewModel.UpdateEstadoSMS(login, mensajes[i], "L");
                                     // ScrollTo touches the ListView, so it is marshalled to the
                                     // main thread; it always targets the last item at the moment
                                     // it runs.
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
-                                        if (Device.RuntimePlatform == "iOS")
+                                        if (Device.RuntimePlatform == Device.iOS)
                                         {
                                             SMSChatListView.ScrollTo(viewModel.SMSChatCollection[viewModel.SMSChatCollection.Count - 1], ScrollToPosition.MakeVisible, false);
                                         }

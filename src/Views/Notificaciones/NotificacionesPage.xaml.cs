@@ -29,7 +29,7 @@ namespace SolteNo.Views.Notificaciones
             InitializeComponent();
             this.login = login;
             MainPage = mainPage;
-            if(Device.RuntimePlatform == "iOS")
+            if(Device.RuntimePlatform == Device.iOS)
             {
                 SMSItemsListView.SeparatorVisibility = SeparatorVisibility.None;
             }
@@ -65,14 +65,14 @@ namespace SolteNo.Views.Notificaciones
 
         private void SMSItemsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            if (!(e.SelectedItem is SMS attachment))
+            if (!(e.SelectedItem is SMS sms))
             {
                 return;
             }
 
             // int.Parse throws if NumPendientes is null or not a whole number. An unread count
             // above zero flags the list to reload when the user comes back.
-            if (int.Parse(attachment.NumPendientes) > 0)
+            if (int.Parse(sms.NumPendientes) > 0)
             {
                 bPaso = true;
             }
@@ -80,7 +80,7 @@ namespace SolteNo.Views.Notificaciones
             if (bPasoAlaSiguiente)
             {
                 bPasoAlaSiguiente = false;
-                Navigation.PushAsync(new NotificacionesChatPage(this.login, attachment, notificacionesViewModel));
+                Navigation.PushAsync(new NotificacionesChatPage(this.login, sms, notificacionesViewModel));
 
                 var lv = (ListView)sender;
                 // Clearing the selection lets the same row be picked again later, but it fires
@@ -90,7 +90,7 @@ namespace SolteNo.Views.Notificaciones
                 //Para marcar la notificación como leída
                 ViewModels.SMS.SMSViewModel model = new ViewModels.SMS.SMSViewModel();
 
-                model.UpdateEstadoSMS(login, attachment, "L");
+                model.UpdateEstadoSMS(login, sms, "L");
             }
         }
 

@@ -23,15 +23,15 @@ namespace SolteNo.Views.Ofertas
         /// The toolbar item, list and empty label belong to the calling page; this page changes
         /// them in place instead of returning a result.
         /// </summary>
-        public FilterOfertasPage(ObservableCollection<CardDataModel> CardDataCollect, ToolbarItem toolbarIt, ListView listVi, Label lblVacia)
+        public FilterOfertasPage(ObservableCollection<CardDataModel> cardDataCollection, ToolbarItem toolbarItem, ListView listView, Label lblVacia)
         {
             InitializeComponent();
             try
             {
-                this.toolbarItem = toolbarIt;
-                this.listView = listVi;
+                this.toolbarItem = toolbarItem;
+                this.listView = listView;
                 this.lblVacia = lblVacia;
-                CardDataCollection = CardDataCollect;
+                CardDataCollection = cardDataCollection;
                 PuestosCollection = new ObservableCollection<string>();
                 PoblacionesCollection = new ObservableCollection<string>();
                 foreach (var item in CardDataCollection)
@@ -48,16 +48,16 @@ namespace SolteNo.Views.Ofertas
                     }
                 }
 
-                var puestosOrdenados = PuestosCollection.OrderBy<string, string>(p => p.ToString()).ToList<string>();
-                var poblacionesOrdenados = PoblacionesCollection.OrderBy<string, string>(p => p.ToString()).ToList<string>();
+                var puestosOrdenados = PuestosCollection.OrderBy(p => p.ToString()).ToList();
+                var poblacionesOrdenadas = PoblacionesCollection.OrderBy(p => p.ToString()).ToList();
 
                 // Index 0 means no filter in both pickers; Button_Clicked relies on this, so the
                 // placeholder must stay first after sorting.
                 puestosOrdenados.Insert(0, "Sin Especificar");
-                poblacionesOrdenados.Insert(0, "Sin Especificar");
+                poblacionesOrdenadas.Insert(0, "Sin Especificar");
 
                 pickerPuesto.ItemsSource = puestosOrdenados;
-                pickerUbicacion.ItemsSource = poblacionesOrdenados;
+                pickerUbicacion.ItemsSource = poblacionesOrdenadas;
 
                 pickerPuesto.SelectedIndex = 0;
                 pickerUbicacion.SelectedIndex = 0;

@@ -87,9 +87,7 @@ namespace SolteNo.Views.Ofertas
                 MessagingCenter.Subscribe<CardViewOfertaViewModel, ObservableCollection<CardDataModel>>(this, "CardDataCollection",
                 (CardViewOfertaViewModel sender, ObservableCollection<CardDataModel> args) =>
                 {
-                    var CardDataCollection = args;
-
-                    this.Navigation.PushModalAsync(new LoginPage(CardDataModel, CardDataCollection), false);
+                    this.Navigation.PushModalAsync(new LoginPage(CardDataModel, args), false);
                 });
             }
             catch (Exception)
@@ -283,7 +281,7 @@ namespace SolteNo.Views.Ofertas
 
                 // Started before the toast so the window for the second press opens at the same
                 // time as the three-second toast.
-                CierrateSesamoAsync();
+                CierrateSesamo();
 
                 UserDialogs.Instance.Toast(toastConfig);
 
@@ -292,10 +290,9 @@ namespace SolteNo.Views.Ofertas
         }
 
         /// <summary>
-        /// Despite the name, this does not return a Task; the three-second wait runs on a pool
-        /// thread and the caller never waits for it.
+        /// The three-second wait runs on a pool thread and the caller never waits for it.
         /// </summary>
-        private void CierrateSesamoAsync()
+        private void CierrateSesamo()
         {
             try
             {
