@@ -158,7 +158,7 @@ namespace SolteNo
             // A missing setting leaves bSessionActiva false, so nothing below runs and no "modo"
             // or "result" message is sent to MainPage.
             if (Settings.GetGeneralSettings("SessionActivaTQ")!= null)
-                bSessionActiva = Settings.GetGeneralSettings("SessionActivaTQ").ToString().Equals("S");
+                bSessionActiva = Settings.GetGeneralSettings("SessionActivaTQ").Equals("S");
             // Connectivity is checked again because this method is also reached after a retry in
             // OnStart.
             bool bAccesoInternet = fg.AccesoAInternet();

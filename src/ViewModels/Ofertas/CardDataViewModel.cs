@@ -97,7 +97,7 @@ namespace SolteNo.ViewModels.Ofertas
         public CardDataViewModel(INavigation nav, Login log, ObservableCollection<CardDataModel> cardDataModels)
         {
             //If there is no DependencyService get interfaces instance in IoC
-            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? (DataOfertas = new DataOfertas());
+            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? new DataOfertas();
             CardDataCollection = new ObservableCollection<CardDataModel>();
 
             navigation = nav;
@@ -112,7 +112,7 @@ namespace SolteNo.ViewModels.Ofertas
         public CardDataViewModel(INavigation nav, Login log, ObservableCollection<CardDataModel> cardDataModels, CardDataModel itemSelected, ListView list, bool bCargarAhora = true)
         {
             //If there is no DependencyService get interfaces instance in IoC
-            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? (DataOfertas = new DataOfertas());
+            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? new DataOfertas();
             CardDataCollection = new ObservableCollection<CardDataModel>();
 
             navigation = nav;
@@ -132,7 +132,7 @@ namespace SolteNo.ViewModels.Ofertas
         public CardDataViewModel(INavigation nav, Login log, bool bCargarAhora = true)
         {
             //If there is no DependencyService get interfaces instance in IoC
-            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? (DataOfertas = new DataOfertas());
+            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? new DataOfertas();
             IsRefreshing = false;
             CardDataCollection = new ObservableCollection<CardDataModel>();
 
@@ -155,7 +155,7 @@ namespace SolteNo.ViewModels.Ofertas
         public CardDataViewModel(INavigation nav, bool bCargarAhora = true, int soli = -1)
         {
             //If there is no DependencyService get interfaces instance in IoC
-            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? (DataOfertas = new DataOfertas());
+            DataOfertas = DependencyService.Get<IDataOfertas<CardDataModel>>() ?? new DataOfertas();
             CardDataCollection = new ObservableCollection<CardDataModel>();
 
             navigation = nav;
@@ -314,9 +314,8 @@ namespace SolteNo.ViewModels.Ofertas
                     return bInscribirse;
                 }
 
-                // The cast throws if EstaApuntado is null; the catch then returns false. Already
-                // applied offers return false without a call.
-                if ((bool)itemSelected.EstaApuntado) { return bInscribirse; }
+                // Already applied offers return false without a call.
+                if (itemSelected.EstaApuntado) { return bInscribirse; }
 
                 // Only a verified email allows the web service call; otherwise a red toast is
                 // shown for three seconds at the top.
@@ -376,7 +375,7 @@ namespace SolteNo.ViewModels.Ofertas
                     return bDesinscribirse;
                 }
                 // Withdrawing is only attempted when the candidate is currently applied.
-                if (!(bool)itemSelected.EstaApuntado) { return bDesinscribirse; }
+                if (!itemSelected.EstaApuntado) { return bDesinscribirse; }
 
                 if (login.EmailVerificado == true)
                 {

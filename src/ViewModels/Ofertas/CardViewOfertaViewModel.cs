@@ -52,9 +52,9 @@ namespace SolteNo.ViewModels.Ofertas
         /// from the shared collection by Id, so sign-up changes land on the same object the list
         /// shows; First throws if the Id is not in the collection.
         /// </summary>
-        public CardViewOfertaViewModel(CardDataModel cardData, Login login, ObservableCollection<CardDataModel> CardDataColle, ListView list, bool bInscribirse, INavigation nav)
+        public CardViewOfertaViewModel(CardDataModel cardData, Login login, ObservableCollection<CardDataModel> cardDataCollection, ListView list, bool bInscribirse, INavigation nav)
         {
-            CardDataCollection = CardDataColle;
+            CardDataCollection = cardDataCollection;
             CardDataModel = CardDataCollection.First(x => x.Id.Equals(cardData.Id));
             this.Login = login;
             OnPropertyChanged(nameof(CardDataCollection));
@@ -76,12 +76,12 @@ namespace SolteNo.ViewModels.Ofertas
         /// Used with no login: signing up then pops to root and sends the offer out through
         /// MessagingCenter instead of calling the service.
         /// </summary>
-        public CardViewOfertaViewModel(CardDataModel cardData, INavigation nav, ObservableCollection<CardDataModel> CardDataColle, ListView list)
+        public CardViewOfertaViewModel(CardDataModel cardData, INavigation nav, ObservableCollection<CardDataModel> cardDataCollection, ListView list)
         {
             CardDataModel = cardData;
             navigation = nav;
             Login = null;
-            CardDataCollection = CardDataColle;
+            CardDataCollection = cardDataCollection;
             listView = list;
             GetDireccion(CardDataModel.Poblacion);
 

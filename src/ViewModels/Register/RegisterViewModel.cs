@@ -179,7 +179,7 @@ namespace SolteNo.ViewModels.Register
 
                     // The next page gets the raw values, not trimmed ones, even though the match
                     // check trims both.
-                    await Navigation.PushModalAsync(new RegisterPage2(UserName.Value.ToString(), Password.Value.ToString()));
+                    await Navigation.PushModalAsync(new RegisterPage2(UserName.Value, Password.Value));
                 }
             }
 			catch (Exception e) { }
@@ -250,7 +250,7 @@ namespace SolteNo.ViewModels.Register
 
             // Both values are trimmed, so passwords that differ only in leading or trailing spaces
             // count as matching. A null value throws here and is swallowed by the submit handler.
-            if (!Password.Value.ToString().Trim().Equals(RepeatPassword.Value.ToString().Trim()))
+            if (!Password.Value.Trim().Equals(RepeatPassword.Value.Trim()))
             {
                 _repeatPassword.Errors.Add("La contraseña y su confirmación, no coinciden");
                 _repeatPassword.IsValid = false;

@@ -300,7 +300,7 @@ namespace SolteNo.ViewModels.Register
                     // Removes +, an encoded plus, brackets, dashes, spaces and commas, then
                     // requires exactly 9 characters. For example, "600 123 456" gives 9 and
                     // passes, while "+34 600-123-456" gives "34600123456", which is 11 and fails.
-                    if (TelefMovil.Value.Replace("+", "").Replace("%2b", "").Replace("(","").Replace(")", "").Replace("-", "").Replace(" ", "").Replace(",", "").Trim().ToString().Length != 9)
+                    if (TelefMovil.Value.Replace("+", "").Replace("%2b", "").Replace("(","").Replace(")", "").Replace("-", "").Replace(" ", "").Replace(",", "").Trim().Length != 9)
                     {
                         TelefMovil.Errors.Add("Introduzca un teléfono móvil correcto, por favor");
                         TelefMovil.IsValid = false;
@@ -345,8 +345,8 @@ namespace SolteNo.ViewModels.Register
                         // Recuperar contenido del campo Apellido2
                         if (Apellido2.Value == null)
                         {
-                            // Optional fields are set to empty strings so the ToString calls in
-                            // the constructor below get a value.
+                            // Optional fields are set to empty strings so the registration
+                            // below gets a value for each.
                             Apellido2.Value = "";
                         }
 
@@ -365,7 +365,7 @@ namespace SolteNo.ViewModels.Register
                         }
 
                         // The phone is cleaned the same way as in Validate.
-                        var reg = new Models.Register.Register(Usuario, Password, Nombre.Value.ToString(), Apellido1.Value.ToString(), Apellido2.Value.ToString(), TipoIdenSeleccionado.Codigo.ToString(), NIF.Value.ToString(), TelefMovil.Value.Replace("+", "").Replace("%2b","").Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", "").Replace(",", "").Trim().ToString());
+                        var reg = new Models.Register.Register(Usuario, Password, Nombre.Value, Apellido1.Value, Apellido2.Value, TipoIdenSeleccionado.Codigo.ToString(), NIF.Value, TelefMovil.Value.Replace("+", "").Replace("%2b","").Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", "").Replace(",", "").Trim());
 
                         // Obtenemos la respuesta del Servidor
                         string sms = await DataRegister.PostUsuarioAsync(reg);
